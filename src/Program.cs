@@ -1,0 +1,53 @@
+using System;
+using System.Windows.Forms;
+using Slingshot.HighAvailabilityMessaging.MessagingTypes;
+
+namespace TransportManager
+{
+    /// <summary>
+    /// Restarts the main form after an unhandled exception only if the user answers Yes.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            TMLog log = TMLog.Logger;
+
+            // reset flag
+            bool restart = false;
+
+            // loop if we are going to restart application after a fatal crash and unhandled exception
+            do
+            {
+                try
+                {
+                    restart = false;
+                    Application.EnableVisualStyles();
+                    Application.SetCompatibleTextRenderingDefault(false);
+                    Application.Run(new Form1());
+                }
+                catch (Exception ex)
+                {
+                    // The dialog appears before logging, so the error is logged only after the
+                    // user answers.
+                    DialogResult std = MessageBox.Show("A fatal error occured, would you like to restart the Transport Manager?", "ERROR", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
+                    log.Write(MessageHeader.ERROR, ex.Message, "MAIN APP");
+                    log.Write(MessageHeader.TRACE, ex.Source, "MAIN APP");
+                    log.Write(MessageHeader.TRACE, ex.StackTrace, "MAIN APP");
+                    if (std == DialogResult.Yes)
+                    {
+                        restart = true;
+                    }
+                }
+            }
+            while (restart);
+
+        }
+
+
+    }
+}
