@@ -4,9 +4,7 @@ using System.Net.NetworkInformation;
 using System.IO;
 using System.Xml;
 using System.Reflection;
-using Slingshot.Resources.UDP;
 using TransportManager.RabbitMQClient;
-using CSUtil;
 using GalviVia;
 
 namespace TransportManager

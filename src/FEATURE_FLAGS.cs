@@ -1,4 +1,3 @@
-using CommunicationBots;
 using Slingshot.HighAvailabilityMessaging;
 
 namespace TransportManager

@@ -10,12 +10,10 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 
-using CommunicationBots;
 
 using WindowsMessages;
 using GalviVia;
 
-using MessagingTypes;
 using TransportManager.RabbitMQClient;
 
 namespace TransportManager
@@ -587,8 +585,10 @@ namespace TransportManager
         {
             if (!GlobalInfo.debugMode)
             {
-                this.WindowState = FormWindowState.Minimized;
+                // ShowInTaskbar goes first: under Mono, recreating the window of a form already
+                // minimized inside Load never returns.
                 this.ShowInTaskbar = false;
+                this.WindowState = FormWindowState.Minimized;
                 this.Visible = false;
             }
             else

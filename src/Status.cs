@@ -1,5 +1,4 @@
 using System;
-using MPLMessageFramework;
 using GalviVia;
 
 namespace TransportManager
@@ -9,6 +8,16 @@ namespace TransportManager
     /// </summary>
     public class Status
     {
+        /// <summary>
+        /// Status bits set by name: SLINGSHOT while the device is not registered, NO_TMV_REQ when a
+        /// registration request failed.
+        /// </summary>
+        public enum Flag
+        {
+            SLINGSHOT = (int)STATUS_FLAGS.NOT_REGISTERED,
+            NO_TMV_REQ = (int)STATUS_FLAGS.REGISTRATION_FAILURE
+        }
+
         private int status = 0;
         MessagingManager zulu = new MessagingManager(TargetApp.zulu);
 

@@ -1,5 +1,4 @@
 using System;
-using CSUtil;
 using log4net;
 using GalviVia;
 

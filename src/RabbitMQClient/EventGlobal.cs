@@ -5,7 +5,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using GalviVia;
-using ExtensionMethods;
 
 
 namespace TransportManager.RabbitMQClient

@@ -4,7 +4,6 @@ using Slingshot.HighAvailabilityMessaging.Bots.Config;
 using Slingshot.HighAvailabilityMessaging.MessagingTypes;
 using Slingshot.HighAvailabilityMessaging.Utilities;
 using TransportManager;
-using TransportManager.DataInterface;
 
 namespace TransportManager.RabbitMQClient
 {
