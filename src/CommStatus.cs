@@ -155,7 +155,7 @@ namespace TransportManager
 
                 // The remote service code is only filled in while it is empty, so a code already
                 // saved is never overwritten by a later modem reading.
-                if (GlobalInfo.settings.RemoteServiceCode == String.Empty) GlobalInfo.settings.RemoteServiceCode = vncCode;
+                if (String.IsNullOrEmpty(GlobalInfo.settings.RemoteServiceCode)) GlobalInfo.settings.RemoteServiceCode = vncCode;
 
                 GlobalInfo.settings.ModemID = modemID;
                 GlobalInfo.settings.SaveSettings();

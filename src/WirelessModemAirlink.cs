@@ -20,7 +20,7 @@ namespace TransportManager
             int count = 0;
             string messageIn;
 
-            if (SocketManager.ConnectSocket(WirelessModemBase.IP_ADDRESS, AIRLINK_PORT.ToString()))
+            if (SocketManager.ConnectSocket(WirelessModemBase.ModemAddress, AIRLINK_PORT.ToString()))
             {
                 while (true)
                 {

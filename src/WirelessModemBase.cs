@@ -9,11 +9,23 @@ namespace TransportManager
     internal abstract class WirelessModemBase
     {
         /// <summary>
-        /// Modem address used by both modem classes when opening the socket; a different unit
-        /// address means changing it here for all of them.
+        /// Default modem address used by both modem classes when opening the socket; the settings'
+        /// privateIpAddr, when set, takes its place for all of them.
         /// </summary>
         public const string IP_ADDRESS = "10.1.1.1";
         public const string PASSWORD = "<MODEM_PASSWORD>\r\n";
+
+        /// <summary>
+        /// The settings' privateIpAddr when set, else IP_ADDRESS.
+        /// </summary>
+        public static string ModemAddress
+        {
+            get
+            {
+                string address = GalviVia.GlobalInfo.settings.PrivateIpAddr;
+                return String.IsNullOrEmpty(address) ? IP_ADDRESS : address;
+            }
+        }
         
         #region Abstract Members
         public abstract bool ConnectModem();

@@ -20,7 +20,7 @@ namespace TransportManager
             bool retVal = false;
             string input = string.Empty;
             
-            if (SocketManager.ConnectSocket(WirelessModemBase.IP_ADDRESS, BLUETREE_PORT.ToString()) == false)
+            if (SocketManager.ConnectSocket(WirelessModemBase.ModemAddress, BLUETREE_PORT.ToString()) == false)
                 return retVal;
             
             // send a message to radio to test it.

@@ -426,6 +426,9 @@ namespace TransportManager.RabbitMQClient
             log.Write(MessageHeader.STATUS, "create file sender service", methodName);
             //Create DFT sender bot and set event handler to catch outgoing file event
             fileSender = Slingshot.HighAvailabilityMessaging.Bots.FileSenderBotFactory.Create(fileSenderBotConfig, featureFrame, OnFileSent, GlobalInfo.settings.DeviceID, GlobalInfo.settings.EverestCode, MaxConnectionAttemptsReachedHandler);
+            fileSender.OnFilePartSent += OnPartSent;
+            fileSender.OnConnect += OnSenderConnect;
+            fileSender.OnDisconnect += OnSenderDisconnect;
            
             //Start DFT sender bot
             log.Write(MessageHeader.STATUS, "start sender service", methodName);
@@ -453,6 +456,9 @@ namespace TransportManager.RabbitMQClient
             log.Write(MessageHeader.STATUS, "create file listener service", methodName);
             //Create DFT listener bot and set event handler to catch incoming file event
             fileListener = Slingshot.HighAvailabilityMessaging.Bots.FileListenerBotFactory.Create(fileListenerBotConfig, featureFrame, OnFileReceived, GlobalInfo.settings.DeviceID, GlobalInfo.settings.EverestCode, MaxConnectionAttemptsReachedHandler);
+            fileListener.OnFilePartReceived += OnPartReceived;
+            fileListener.OnConnect += OnListenerConnect;
+            fileListener.OnDisconnect += OnListenerDisconnect;
 
             //Start DFT listener bot
             log.Write(MessageHeader.STATUS, "start listening service", methodName);
