@@ -1,0 +1,77 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using GalviVia;
+using Xunit;
+
+namespace TransportManager.Tests
+{
+    /// <summary>
+    /// Job 1: the start reads the device's files and shows or hides the windows.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void DebugModeShowsTheDebugWindowWithLogRecords()
+        {
+            Device.WriteSettings("<debug-mode>true</debug-mode><poll-time-min>7</poll-time-min>");
+            using (TestForm form = new TestForm())
+            {
+                try
+                {
+                    Assert.True(GlobalInfo.debugMode);
+                    Assert.Equal(7 * 60 * 1000, GlobalInfo.serverPollInterval);
+
+                    form.Show();
+                    Application.DoEvents();
+
+                    Assert.True(form.Visible);
+                    Assert.True(GlobalInfo.debugForm.Visible);
+                    Assert.Contains("START", GlobalInfo.debugForm.Controls.OfType<TextBox>().Single().Text);
+                    Assert.Contains("<debug-mode>false</debug-mode>", File.ReadAllText(Device.SettingsFile));
+                }
+                finally
+                {
+                    GlobalInfo.debugMode = false;
+                    GlobalInfo.debugForm.Dispose();
+                    GlobalInfo.debugForm = null;
+                }
+            }
+        }
+
+        [Fact]
+        public void WithoutDebugModeTheFormHides()
+        {
+            Device.WriteSettings("<debug-mode>false</debug-mode>");
+            using (TestForm form = new TestForm())
+            {
+                form.Show();
+                Application.DoEvents();
+
+                Assert.False(GlobalInfo.debugMode);
+                Assert.False(form.ShowInTaskbar);
+                Assert.Null(GlobalInfo.debugForm);
+            }
+        }
+
+        [Fact]
+        public void MissingWirelessDNSIsCreatedWithTheDefaultServers()
+        {
+            string empty = Path.Combine(Device.Folder, "empty");
+            Directory.CreateDirectory(empty);
+            try
+            {
+                Directory.SetCurrentDirectory(empty);
+                WirelessDNS.InitializeDNS();
+
+                Assert.Contains("p00003.wireless.example", File.ReadAllText(Path.Combine(empty, @"c:\viper\Wireless\WirelessDNS.xml")));
+                Assert.Equal("http://p00003.wireless.example/", WirelessDNS.siteList[(int)WirelessDNS.siteIndex.WIRELESS_REGISTRATION_SERVER].address);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(Device.Folder);
+                WirelessDNS.InitializeDNS();
+            }
+        }
+    }
+}
