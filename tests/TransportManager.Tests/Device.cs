@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using GalviVia;
@@ -28,6 +30,7 @@ namespace TransportManager.Tests
         {
             Directory.CreateDirectory(Folder);
             Directory.SetCurrentDirectory(Folder);
+            TMLog.Logger.Write(MessageHeader.TEST, Folder, "Device");
             foreach (string folder in new string[] { @"c:\viper\MailBox\Outbox", @"c:\viper\MailBox\Inbox", @"c:\viper\Mailbox\Outbox\Active", @"c:\viper\Mailbox\Inbox\Active", @"c:\viper\Mailbox\Cache" })
                 Directory.CreateDirectory(folder);
             string[] addresses = { "http://127.0.0.1:" + RegistrationPort, "127.0.0.1", "http://127.0.0.1/", "127.0.0.1", "127.0.0.1" };
@@ -99,6 +102,54 @@ namespace TransportManager.Tests
     }
 
     /// <summary>
+    /// The zulu stand-in running, so the program posts to it, with what it receives read from this
+    /// process's standard output, where the stand-in's libraries print it.
+    /// </summary>
+    class Zulu : IDisposable
+    {
+        [DllImport("libc")] static extern int dup(int fd);
+        [DllImport("libc")] static extern int dup2(int fd, int fd2);
+        [DllImport("libc")] static extern int open(string path, int flags, int mode);
+        [DllImport("libc")] static extern int close(int fd);
+        [DllImport("libc")] static extern int fflush(IntPtr stream);
+
+        private readonly Process process;
+        private readonly string output = Path.GetTempFileName();
+        private readonly int savedOutput;
+
+        public Zulu()
+        {
+            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zulu"));
+            start.UseShellExecute = false;
+            start.RedirectStandardInput = true;
+            process = Process.Start(start);
+            fflush(IntPtr.Zero);
+            savedOutput = dup(1);
+            int file = open(output, 0x241, Convert.ToInt32("644", 8));
+            dup2(file, 1);
+            close(file);
+        }
+
+        public string[] Received
+        {
+            get
+            {
+                fflush(IntPtr.Zero);
+                using (StreamReader reader = new StreamReader(new FileStream(output, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd().Split('\n').Where(l => l.StartsWith("zulu <- ")).Select(l => l.Substring(8)).ToArray();
+            }
+        }
+
+        public void Dispose()
+        {
+            fflush(IntPtr.Zero);
+            dup2(savedOutput, 1);
+            close(savedOutput);
+            process.Kill();
+        }
+    }
+
+    /// <summary>
     /// Form1 as the program builds it, with the window messages zulu posts handed to WndProc.
     /// </summary>
     class TestForm : Form1
@@ -112,6 +163,16 @@ namespace TransportManager.Tests
         {
             Message m = Message.Create(IntPtr.Zero, message, (IntPtr)wParam, (IntPtr)lParam);
             WndProc(ref m);
+        }
+
+        /// <summary>
+        /// Mono fails on X events left for a disposed form, so they are handled first.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            Application.DoEvents();
+            base.Dispose(disposing);
+            Application.DoEvents();
         }
     }
 

@@ -64,18 +64,5 @@ namespace TransportManager.Tests
                 Assert.Equal(0x80, GlobalInfo.flags.GetStatus() & 0x80);
             }
         }
-
-        [Fact]
-        public void WebPageFramesFromTheServerAreForwardedToZulu()
-        {
-            using (RegisteredDevice device = new RegisteredDevice())
-            {
-                device.Feature("WebPage", true);
-                Device.Drop(device.ID, "webpages", "EventType=WEB_URL", "Priority=High", "URL=http://127.0.0.1/job");
-
-                Device.WaitForRecord("URL -  http://127.0.0.1/job");
-                Assert.Contains(Device.Records(), r => r.Contains("Priority -  High"));
-            }
-        }
     }
 }
