@@ -42,7 +42,6 @@ namespace TransportManager.Tests
         public void RegisteringSavesTheCredentialsAndStartsTheServices()
         {
             Device.WriteSettings("");
-            File.WriteAllText(@"c:\viper\data\zulu.ini", "viper.system.majorversion=4\n");
             string id = "R" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string password = Device.Register(id);
             using (HttpListener server = Listen())
@@ -53,7 +52,7 @@ namespace TransportManager.Tests
                 form.Post(WM.REGISTER_NOW_FCA_TM);
                 form.StopSlingshotBots();
 
-                Assert.Equal("?deviceID=&platform=ViperPro&version=4___", query.Result);
+                Assert.Equal("?deviceID=&platform=ViperPro&version=" + GlobalInfo.viperVersion, query.Result);
                 string settings = File.ReadAllText(Device.SettingsFile);
                 Assert.Contains("<device-id>" + id + "</device-id>", settings);
                 Assert.Contains("<registration-id>123456</registration-id>", settings);
