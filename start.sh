@@ -41,7 +41,9 @@ fi
 
 # where Process.Start and File.Exists look for the utilities (README.md)
 mkdir -p c:/viper/Wireless '/Program Files/UltraVNC'
-cp "$root/stubs/PackageUtility/bin/Debug/net48/PackageUtility.exe" c:/viper/Wireless/
+printf '#!/bin/sh\nexec mono "%s" "$@"\n' "$root/stubs/PackageUtility/bin/Debug/net48/PackageUtility.exe" > c:/viper/Wireless/PackageUtility.exe
+chmod +x c:/viper/Wireless/PackageUtility.exe
+cp c:/viper/Wireless/PackageUtility.exe 'c:\viper\Wireless\PackageUtility.exe'
 cp "$root/stubs/WinVNC/WinVNC.exe" 'c:\Program Files\UltraVNC\WinVNC.exe'
 cp "$root/stubs/WinVNC/WinVNC.exe" '/Program Files/UltraVNC/WinVNC.exe'
 export PATH="$root/stubs/Shutdown:$PATH"

@@ -33,6 +33,10 @@ namespace TransportManager.Tests
             TMLog.Logger.Write(MessageHeader.TEST, Folder, "Device");
             foreach (string folder in new string[] { @"c:\viper\MailBox\Outbox", @"c:\viper\MailBox\Inbox", @"c:\viper\Mailbox\Outbox\Active", @"c:\viper\Mailbox\Inbox\Active", @"c:\viper\Mailbox\Cache" })
                 Directory.CreateDirectory(folder);
+            Directory.CreateDirectory("c:/viper/Wireless");
+            File.WriteAllText("c:/viper/Wireless/PackageUtility.exe", "#!/bin/sh\nexec mono \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PackageUtility.exe") + "\" \"$@\"\n");
+            Process.Start("chmod", "+x c:/viper/Wireless/PackageUtility.exe").WaitForExit();
+            File.Copy("c:/viper/Wireless/PackageUtility.exe", @"c:\viper\Wireless\PackageUtility.exe");
             string[] addresses = { "http://127.0.0.1:" + RegistrationPort, "127.0.0.1", "http://127.0.0.1/", "127.0.0.1", "127.0.0.1" };
             File.WriteAllText(@"c:\viper\Wireless\WirelessDNS.xml", "<WirelessDNSNames>" + string.Concat(addresses.Select(a =>
                 "<site><name>site</name><address>" + a + "</address><status>T</status></site>")) + "</WirelessDNSNames>");
