@@ -44,7 +44,7 @@ mkdir -p c:/viper/Wireless '/Program Files/UltraVNC'
 printf '#!/bin/sh\nexec mono "%s" "$@"\n' "$root/stubs/PackageUtility/bin/Debug/net48/PackageUtility.exe" > c:/viper/Wireless/PackageUtility.exe
 chmod +x c:/viper/Wireless/PackageUtility.exe
 cp c:/viper/Wireless/PackageUtility.exe 'c:\viper\Wireless\PackageUtility.exe'
-cp "$root/stubs/WinVNC/WinVNC.exe" 'c:\Program Files\UltraVNC\WinVNC.exe'
+cp "$root/stubs/WinVNC/WinVNC.exe" 'C:\Program Files\UltraVNC\WinVNC.exe'
 cp "$root/stubs/WinVNC/WinVNC.exe" '/Program Files/UltraVNC/WinVNC.exe'
 export PATH="$root/stubs/Shutdown:$PATH"
 

@@ -1,7 +1,9 @@
 /*
  * Stand-in for zulu, the display application: reads lines from stdin and posts each to the
  * transport manager's window, as Mono's PostMessage does (an X ClientMessage of atom
- * _SWF_PostMessageAtom to the client window of each top-level window titled TransportManager).
+ * _SWF_PostMessageAtom to the client window of the newest top-level window titled
+ * TransportManager: hiding the form leaves its first window behind, and Mono hands a post to
+ * either window to the same form).
  *   MESSAGE [WPARAM [LPARAM]]    posts MESSAGE
  *   copydata TAG DATA POLYGON    leaves the three texts for WmCpyDta and posts 74 (WM_COPYDATA)
  */
@@ -14,11 +16,13 @@
 
 static int Post(Display *display, long message, long wParam, long lParam)
 {
-    Window root, parent, *windows = NULL, *clients = NULL;
-    unsigned int count = 0, clientCount, i, posted = 0;
+    Window root, parent, *windows = NULL, *clients = NULL, client = 0;
+    unsigned int count = 0, clientCount, i;
     Atom atom = XInternAtom(display, "_SWF_PostMessageAtom", False);
     char *name;
+    XEvent event;
 
+    /* XQueryTree lists the top-level windows bottom to top: the last match is the newest */
     XQueryTree(display, DefaultRootWindow(display), &root, &parent, &windows, &count);
     for (i = 0; i < count; i++)
     {
@@ -26,20 +30,7 @@ static int Post(Display *display, long message, long wParam, long lParam)
             continue;
         if (strcmp(name, "TransportManager") == 0
             && XQueryTree(display, windows[i], &root, &parent, &clients, &clientCount) && clientCount > 0)
-        {
-            XEvent event;
-            memset(&event, 0, sizeof event);
-            event.xclient.type = ClientMessage;
-            event.xclient.window = clients[0];
-            event.xclient.message_type = atom;
-            event.xclient.format = 32;
-            event.xclient.data.l[0] = (long)clients[0];
-            event.xclient.data.l[1] = message;
-            event.xclient.data.l[2] = wParam;
-            event.xclient.data.l[3] = lParam;
-            XSendEvent(display, clients[0], False, NoEventMask, &event);
-            posted++;
-        }
+            client = clients[0];
         if (clients != NULL)
         {
             XFree(clients);
@@ -49,8 +40,21 @@ static int Post(Display *display, long message, long wParam, long lParam)
     }
     if (windows != NULL)
         XFree(windows);
+    if (client == 0)
+        return 0;
+
+    memset(&event, 0, sizeof event);
+    event.xclient.type = ClientMessage;
+    event.xclient.window = client;
+    event.xclient.message_type = atom;
+    event.xclient.format = 32;
+    event.xclient.data.l[0] = (long)client;
+    event.xclient.data.l[1] = message;
+    event.xclient.data.l[2] = wParam;
+    event.xclient.data.l[3] = lParam;
+    XSendEvent(display, client, False, NoEventMask, &event);
     XFlush(display);
-    return posted;
+    return 1;
 }
 
 int main(void)
@@ -95,7 +99,7 @@ int main(void)
                 fprintf(stderr, "zulu: MESSAGE [WPARAM [LPARAM]] or copydata TAG DATA POLYGON\n");
             continue;
         }
-        printf("zulu -> %ld %ld %ld (%d windows)\n", message, wParam, lParam, Post(display, message, wParam, lParam));
+        printf("zulu -> %ld %ld %ld%s\n", message, wParam, lParam, Post(display, message, wParam, lParam) ? "" : " (no TransportManager window)");
         fflush(stdout);
     }
     XCloseDisplay(display);
