@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using GalviVia;
 using Xunit;
@@ -7,7 +10,8 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Job 1: the start reads the device's files and shows or hides the windows.
+    /// Jobs 1 and 15: the start reads the device's files and shows or hides the windows, and an
+    /// exception out of it asks whether to restart.
     /// </summary>
     public class StartTests
     {
@@ -52,6 +56,23 @@ namespace TransportManager.Tests
                 Assert.False(form.ShowInTaskbar);
                 Assert.Null(GlobalInfo.debugForm);
             }
+        }
+
+        [Fact]
+        public void AnExceptionOutOfTheStartAsksWhetherToRestart()
+        {
+            Device.WriteSettings("<poll-time-min>abc</poll-time-min>");
+            Device.ClearRecords();
+            Thread main = new Thread(() => typeof(Form1).Assembly.GetType("TransportManager.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+            main.SetApartmentState(ApartmentState.STA);
+            main.Start();
+
+            Form prompt = null;
+            Device.WaitFor(() => (prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "ERROR")) != null, "the prompt");
+            prompt.Invoke(new Action(() => prompt.DialogResult = DialogResult.No));
+
+            Assert.True(main.Join(10000));
+            Assert.Contains(Device.Records(), r => r.StartsWith("ERROR: ") && r.EndsWith(": MAIN APP"));
         }
 
         [Fact]
