@@ -39,7 +39,7 @@ namespace TransportManager.Tests
         }
 
         [Fact]
-        public void RegisteringSavesTheCredentialsAndStartsTheServices()
+        public async Task RegisteringSavesTheCredentialsAndStartsTheServices()
         {
             Device.WriteSettings("");
             string id = "R" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -52,7 +52,7 @@ namespace TransportManager.Tests
                 form.Post(WM.REGISTER_NOW_FCA_TM);
                 form.StopSlingshotBots();
 
-                Assert.Equal("?deviceID=&platform=ViperPro&version=" + GlobalInfo.viperVersion, query.Result);
+                Assert.Equal("?deviceID=&platform=ViperPro&version=" + GlobalInfo.viperVersion, await query);
                 string settings = File.ReadAllText(Device.SettingsFile);
                 Assert.Contains("<device-id>" + id + "</device-id>", settings);
                 Assert.Contains("<registration-id>123456</registration-id>", settings);
@@ -64,7 +64,7 @@ namespace TransportManager.Tests
         }
 
         [Fact]
-        public void AFailedRegistrationClearsTheCredentials()
+        public async Task AFailedRegistrationClearsTheCredentials()
         {
             string id = "F" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (RegisteredDevice device = new RegisteredDevice())
@@ -74,7 +74,7 @@ namespace TransportManager.Tests
                 {
                     Task<string> query = Answer(server, "123456\r\n" + id);
                     device.Form.Post(WM.REGISTER_NOW_FCA_TM);
-                    Assert.Equal("?deviceID=" + device.ID + "&platform=ViperPro&version=" + GlobalInfo.viperVersion, query.Result);
+                    Assert.Equal("?deviceID=" + device.ID + "&platform=ViperPro&version=" + GlobalInfo.viperVersion, await query);
                 }
                 Assert.DoesNotContain("device-id", File.ReadAllText(Device.SettingsFile));
                 Assert.Equal((int)Status.Flag.NO_TMV_REQ, GlobalInfo.flags.GetStatus() & (int)Status.Flag.NO_TMV_REQ);
