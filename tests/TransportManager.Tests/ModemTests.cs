@@ -54,15 +54,25 @@ namespace TransportManager.Tests
             return listener;
         }
 
-        static void Connect(out string code, out int signal, out string id)
+        /// <summary>
+        /// WirelessModem.Connect at the settings' address 127.0.0.1, then the modem stops.
+        /// </summary>
+        static void Connect(TcpListener modem, out string code, out int signal, out string id)
         {
             Device.WriteSettings("<privateIpAddr>127.0.0.1</privateIpAddr>");
             GlobalInfo.settings = new SettingsXML();
             code = string.Empty;
             signal = 0;
             id = string.Empty;
-            WirelessModem.Connect(ref code, ref signal, ref id);
-            WirelessModem.StopModem();
+            try
+            {
+                WirelessModem.Connect(ref code, ref signal, ref id);
+            }
+            finally
+            {
+                WirelessModem.StopModem();
+                modem.Stop();
+            }
         }
 
         [Fact]
@@ -72,20 +82,13 @@ namespace TransportManager.Tests
                 command == "<MODEM_PASSWORD>" ? "PASS\r\n"
                 : command == "AT+BMDIAG" ? "RSSI: -75 dBm\r\nWAN IP: 166.130.12.34, 255.255.255.0\r\nOK\r\n"
                 : command == "ATI1" ? "ESN: 80ABCDEF\r\nOK\r\n" : "ERROR\r\n");
-            try
-            {
-                string code, id;
-                int signal;
-                Connect(out code, out signal, out id);
+            string code, id;
+            int signal;
+            Connect(modem, out code, out signal, out id);
 
-                Assert.Equal(-75, signal);
-                Assert.Equal("MU10-S8HZ", code);
-                Assert.Equal("12811259375", id);
-            }
-            finally
-            {
-                modem.Stop();
-            }
+            Assert.Equal(-75, signal);
+            Assert.Equal("MU10-S8HZ", code);
+            Assert.Equal("12811259375", id);
         }
 
         [Fact]
@@ -94,20 +97,13 @@ namespace TransportManager.Tests
             TcpListener modem = Modem(WirelessModemAirlink.AIRLINK_PORT, command =>
                 command == "AT*NETRSSI?" ? "-88\r\nOK\r\n"
                 : command == "AT*NETIP?" ? "10.0.0.1\r\nOK\r\n" : "OK\r\n");
-            try
-            {
-                string code, id;
-                int signal;
-                Connect(out code, out signal, out id);
+            string code, id;
+            int signal;
+            Connect(modem, out code, out signal, out id);
 
-                Assert.Equal(-88, signal);
-                Assert.Equal("1800-008J", code);
-                Assert.Equal("", id);
-            }
-            finally
-            {
-                modem.Stop();
-            }
+            Assert.Equal(-88, signal);
+            Assert.Equal("1800-008J", code);
+            Assert.Equal("", id);
         }
 
         [Fact]
