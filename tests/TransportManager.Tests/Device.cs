@@ -191,7 +191,7 @@ namespace TransportManager.Tests
         public RegisteredDevice(string settings = "")
         {
             Device.ClearRecords();
-            Device.WriteSettings("<device-id>" + ID + "</device-id><everest-code>" + Device.Register(ID) + "</everest-code>" + settings);
+            Device.WriteSettings("<device-id>" + ID + "</device-id><everest-code>" + Device.Register(ID) + "</everest-code><privateIpAddr>127.0.0.1</privateIpAddr>" + settings);
             Form = new TestForm();
         }
 

@@ -142,7 +142,7 @@ namespace TransportManager.Tests
                 : "IMEI: 356938035643809\r\nOK\r\n");
             try
             {
-                using (RegisteredDevice device = new RegisteredDevice("<privateIpAddr>127.0.0.1</privateIpAddr><signalStrengthPoll>1</signalStrengthPoll>"))
+                using (RegisteredDevice device = new RegisteredDevice("<signalStrengthPoll>1</signalStrengthPoll>"))
                 using (Zulu zulu = new Zulu())
                 {
                     device.Form.Post(WM.SIGNAL_STRENGTH_START_FCA_TM);

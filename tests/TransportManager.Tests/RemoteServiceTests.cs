@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using GalviVia;
@@ -10,7 +11,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Jobs 12 and 14: the remote service (VNC) and closing.
+    /// Jobs 12 and 14: the remote service (VNC), its status for zulu, and closing.
     /// </summary>
     public class RemoteServiceTests
     {
@@ -46,6 +47,8 @@ namespace TransportManager.Tests
                 Assert.Equal("-id:ABCDEF-GH -autoreconnect -connect 127.0.0.1::5500 -run", Calls()[1]);
                 Assert.Equal(0x20, GlobalInfo.flags.GetStatus() & 0x28);
                 Assert.Contains("44553 0 0", zulu.Received);
+                device.Form.Post(WM.IS_REMOTE_SERVICE_ACTIVE_FCA_TM);
+                Assert.Equal("44551 " + GlobalInfo.flags.GetStatus() + " 0", zulu.Received.Last());
 
                 object remoteService = typeof(Form1).GetField("myRemoteService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device.Form);
                 remoteService.GetType().GetMethod("SyncronizationTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(remoteService, new object[] { null, EventArgs.Empty });
