@@ -39,8 +39,6 @@ namespace Slingshot.HighAvailabilityMessaging
                 Type type = property.PropertyType;
                 if (type.IsEnum)
                     property.SetValue(frame, Enum.Parse(type, value, true), null);
-                else if (type == typeof(Guid))
-                    property.SetValue(frame, Guid.Parse(value), null);
                 else
                     property.SetValue(frame, Convert.ChangeType(value, type, CultureInfo.InvariantCulture), null);
             }
