@@ -332,10 +332,10 @@ namespace TransportManager
                     break;
 
                 case (int)WM.POLL_PERIOD_FCA_TM:
-                    // WParam is taken as minutes, e.g. 30 gives 1800000 ms. Only the stored
-                    // interval changes; syncClock.Interval is not updated here, so the running
-                    // timer keeps its old period.
+                    // WParam is taken as minutes, e.g. 30 gives 1800000 ms, and the running sync
+                    // timer takes the new period.
                     GlobalInfo.serverPollInterval = (int)m.WParam * 60 * 1000; // ex 30 minutes
+                    syncClock.Interval = GlobalInfo.serverPollInterval;
                     break;
 
                 case (int)WM.SYNC_START_FCA_TM:

@@ -104,6 +104,7 @@ namespace TransportManager.Tests
                 typeof(Form1).GetMethod("SyncronizationTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(device.Form, new object[] { null, EventArgs.Empty });
 
                 Assert.Equal(30 * 60 * 1000, GlobalInfo.serverPollInterval);
+                Assert.Equal(30 * 60 * 1000, ((Timer)typeof(Form1).GetField("syncClock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device.Form)).Interval);
                 Assert.Contains((int)WM.CHECK_FOR_OUTBOX_TM_FCA + " 0 0", zulu.Received);
             }
         }
