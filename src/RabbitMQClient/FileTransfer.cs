@@ -433,11 +433,14 @@ namespace TransportManager.RabbitMQClient
             //Start DFT sender bot
             log.Write(MessageHeader.STATUS, "start sender service", methodName);
             // The flag is set before ResumeTransfer and CheckOutbox because both return early
-            // while it is false. Resume runs first; if the order were reversed, files CheckOutbox
-            // had just moved into the active folder would be resumed as well as queued.
+            // while it is false. Resume runs first, under CheckOutbox's lock, so files that
+            // CheckOutbox moves into the active folder are never resumed as well as queued.
             fileSender.StartSending();
-            senderInitiated = true;
-            ResumeTransfer();
+            lock (locker)
+            {
+                senderInitiated = true;
+                ResumeTransfer();
+            }
             CheckOutbox();
             // Clearing the thread field last allows StartSender to create the bot again after
             // StopSender.
@@ -525,9 +528,13 @@ namespace TransportManager.RabbitMQClient
         {
             if (fileSender != null)
                 fileSender.StopSending();
-            // Clearing the flag and the reference lets the matching Start method build a new bot.
-            senderInitiated = false;
-            fileSender = null;
+            // Clearing the flag and the reference lets the matching Start method build a new bot;
+            // the lock keeps them from changing while CheckOutbox queues files.
+            lock (locker)
+            {
+                senderInitiated = false;
+                fileSender = null;
+            }
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using GalviVia;
 
 
@@ -71,33 +72,34 @@ namespace TransportManager.RabbitMQClient
                     try
                     {
                         // The x values are stored as latitude and the y values as longitude.
-                        // Numbers are parsed with the current culture.
+                        // Numbers are parsed with a dot as the decimal separator, whatever the
+                        // device's culture.
                         if (splitVal[0].Contains("vertices[0].x"))
-                            polygonData.vertices0.latitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices0.latitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("vertices[0].y"))
-                            polygonData.vertices0.longitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices0.longitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("vertices[1].x"))
-                            polygonData.vertices1.latitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices1.latitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("vertices[1].y"))
-                            polygonData.vertices1.longitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices1.longitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("vertices[2].x"))
-                            polygonData.vertices2.latitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices2.latitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("vertices[2].y"))
-                            polygonData.vertices2.longitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices2.longitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("vertices[3].x"))
-                            polygonData.vertices3.latitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices3.latitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("vertices[3].y"))
-                            polygonData.vertices3.longitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.vertices3.longitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("targetRate"))
-                            polygonData.targetRate = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.targetRate = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("actualRate"))
-                            polygonData.actualRate = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.actualRate = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("cog"))
-                            polygonData.cog = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.cog = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("sog"))
-                            polygonData.sog = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.sog = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("altitude"))
-                            polygonData.altitude = (float)Convert.ToDouble(splitVal[1]);
+                            polygonData.altitude = (float)Convert.ToDouble(splitVal[1], CultureInfo.InvariantCulture);
                         else if (splitVal[0].Contains("productNumber"))
                             polygonData.productNumber = Convert.ToInt32(splitVal[1]);
                         else if (splitVal[0].Contains("polygonID"))

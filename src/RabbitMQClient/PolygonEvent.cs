@@ -77,22 +77,24 @@ namespace TransportManager.RabbitMQClient
 
                 public void Stop()
                 {
-                        if (polygonSenderBot != null)
-                                polygonSenderBot.StopSendingPolygons();
-                        initialized = false;
-                        polygonSenderBot = null;
+                        lock (locker)
+                        {
+                                if (polygonSenderBot != null)
+                                        polygonSenderBot.StopSendingPolygons();
+                                initialized = false;
+                                polygonSenderBot = null;
+                        }
                 }
 
                 /// <summary>
                 /// Data is dropped silently until Start has succeeded. The lock serializes sends,
-                /// but Stop does not take the lock, so it can null the bot while a send is in
-                /// progress.
+                /// and Stop takes it too, so it can't null the bot while a send is in progress.
                 /// </summary>
                 public void SendPolygonData(Polygon.PolygonData input)
                 {
-                        if (initialized)
+                        lock (locker)
                         {
-                                lock (locker)
+                                if (initialized)
                                 {
                                         GPSPoint point0 = new GPSPoint(input.vertices0.latitude,
                                                         input.vertices0.longitude);

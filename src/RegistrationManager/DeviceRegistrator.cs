@@ -67,13 +67,20 @@ namespace RegistrationManager
                 sr = new StreamReader(rsp.GetResponseStream());
 
                 // Only WebException is caught here; other exceptions reach the caller. The
-                // response and reader are not disposed in this method.
+                // response and reader are closed either way.
                 content = sr.ReadToEnd();
             }
             catch (WebException webErr)
             {
                 log.Write(MessageHeader.ERROR, webErr.Message, funcName);
                 return false;
+            }
+            finally
+            {
+                if (sr != null)
+                    sr.Close();
+                if (rsp != null)
+                    rsp.Close();
             }
 
             if (content != null)

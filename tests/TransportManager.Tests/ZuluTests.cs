@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -65,7 +66,17 @@ namespace TransportManager.Tests
                 device.Form.Post(WM.JOB_START_FCA_TM);
                 File.WriteAllLines("zulu-copydata-7.txt", new[] { "POLYGON_DATA", "field", "vertices[0].x=1.5,vertices[0].y=2.5,vertices[1].x=3,vertices[1].y=4,vertices[2].x=5,vertices[2].y=6,vertices[3].x=7,vertices[3].y=8,targetRate=10,actualRate=9.5,cog=180,sog=4.2,altitude=250,productNumber=3,polygonID=99" });
 
-                device.Form.Post(74, 0, 7);
+                // a device whose culture writes a decimal comma still reads the dots zulu sends
+                CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    device.Form.Post(74, 0, 7);
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                }
 
                 var polygon = device.Sent("FramePolygonData").Single();
                 Assert.Equal("1.5 2.5", polygon["Point0"]);
