@@ -181,14 +181,17 @@ namespace TransportManager
 
         /// <summary>
         /// At most one ping thread runs at a time; a call made while one is running is ignored
-        /// rather than queued. The null check and the assignment are not locked together.
+        /// rather than queued. The null check and the assignment are locked together.
         /// </summary>
         public void PingSlingshot()
         {
-            if (pingThread == null)
+            lock (locker1)
             {
-                pingThread = new System.Threading.Thread(PingSlingshotThread);
-                pingThread.Start();
+                if (pingThread == null)
+                {
+                    pingThread = new System.Threading.Thread(PingSlingshotThread);
+                    pingThread.Start();
+                }
             }
         }
 
@@ -197,8 +200,7 @@ namespace TransportManager
             GlobalInfo.internetConnected = Ping(WirelessDNS.siteList[(int)WirelessDNS.siteIndex.WIRELESS_ICMP_STATUS].address);
             this.UpdateViperCommStatus();
 
-            // Cleared only when the thread ends, and only if Ping returns without throwing; an
-            // exception other than PingException leaves the field set and blocks later pings.
+            // Cleared when the thread ends; Ping logs its errors rather than throwing.
             pingThread = null;
         }
 
@@ -231,7 +233,7 @@ namespace TransportManager
                         break;
                     }
                 }
-                catch (PingException pe)
+                catch (Exception pe)
                 {
                     log.Write(MessageHeader.ERROR, pe.Message, methodBase);
                     returnValue = false;
@@ -241,6 +243,7 @@ namespace TransportManager
                 System.Threading.Thread.Sleep(1000);
             }
 
+            pingRequest.Dispose();
             return returnValue;
         }
     }
@@ -323,9 +326,9 @@ namespace TransportManager
             tagWriter.Close();
         }
         /// <summary>
-        /// Fills siteList in document order. A file that cannot be parsed leaves siteList allocated
-        /// but its entries null. Having more than siteCount site elements causes an index
-        /// exception.
+        /// Fills siteList in document order. A file that cannot be parsed at its start is made
+        /// again from the built-in defaults, as a missing one is. Having more than siteCount site
+        /// elements causes an index exception.
         /// </summary>
         private static void ReadXMLFile()
         {
@@ -340,42 +343,50 @@ namespace TransportManager
             {
                 tagReader.MoveToContent();
             }
-            catch 
+            catch (Exception e)
             {
+                TMLog.Logger.Write(MessageHeader.ERROR, e.Message, "ReadXMLFile");
                 tagReader.Close();
                 tagReader = null;
+                CreateXMLFile();
+                ReadXMLFile();
                 return;
             }
 
             int whichSite = -1;
-            while (tagReader.Read()) 
+            try
             {
-                switch(tagReader.NodeType) 
+                while (tagReader.Read()) 
                 {
-                    case XmlNodeType.Element:
-                        if (tagReader.Name == "site")
-                        {
-                            whichSite++;
-                            siteList[whichSite] = new WirelessDNSName();
-                        }
+                    switch(tagReader.NodeType) 
+                    {
+                        case XmlNodeType.Element:
+                            if (tagReader.Name == "site")
+                            {
+                                whichSite++;
+                                siteList[whichSite] = new WirelessDNSName();
+                            }
 
-                        if (tagReader.Name == "name")
-                        {
-                            siteList[whichSite].name = ReadNodeValue(tagReader, tagReader.Name);
-                        }
-                        else if (tagReader.Name == "address")
-                        {
-                            siteList[whichSite].address = ReadNodeValue(tagReader, tagReader.Name);
-                        }
-                        else if (tagReader.Name == "status")
-                        {
-                            siteList[whichSite].status = ReadNodeValue(tagReader, tagReader.Name);
-                        }
-                        break;
+                            if (tagReader.Name == "name")
+                            {
+                                siteList[whichSite].name = ReadNodeValue(tagReader, tagReader.Name);
+                            }
+                            else if (tagReader.Name == "address")
+                            {
+                                siteList[whichSite].address = ReadNodeValue(tagReader, tagReader.Name);
+                            }
+                            else if (tagReader.Name == "status")
+                            {
+                                siteList[whichSite].status = ReadNodeValue(tagReader, tagReader.Name);
+                            }
+                            break;
+                    }
                 }
             }
-
-            tagReader.Close();
+            finally
+            {
+                tagReader.Close();
+            }
             tagReader = null;
         }
 

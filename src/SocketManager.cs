@@ -32,13 +32,14 @@ namespace TransportManager
             log.Write(MessageHeader.MODEM, "enter socket connect", methodName);
 
             // insure port and ip address are valid
-            if (ipAddress != null || port != null)
+            if (ipAddress != null && port != null)
             {
                 // attempt to connect to the server IP
                 try
                 {
                     // A new socket is made for each attempt because a closed .NET Socket cannot be
-                    // reused.
+                    // reused; the one before is closed first.
+                    mySocket.Close();
                     mySocket = new Socket(
                         AddressFamily.InterNetwork,
                         SocketType.Stream,
@@ -82,10 +83,10 @@ namespace TransportManager
                     {
                         log.Write(MessageHeader.ERROR, ex.Message, methodName);
                     }
-
-                    // close socket
-                    mySocket.Close();
                 }
+
+                // close socket, connected or not
+                mySocket.Close();
             }
             else
             {
@@ -149,7 +150,7 @@ namespace TransportManager
                 // discarded after each call.
                 int chars = convert.GetChars(byteContainer, 0, bytesReceived, charContainer, 0);
 
-                String sContainer = new String(charContainer);
+                String sContainer = new String(charContainer, 0, chars);
 
                 // in case we receive multiple \r\n messages at once, find \r\n delimeters
                 string[] splitter = new string[] { "\r\n" };

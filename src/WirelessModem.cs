@@ -132,6 +132,7 @@ namespace TransportManager
             signalStrength = GalviVia.GlobalInfo.BAD_SIGNAL;
             ipAddress = String.Empty;
             remoteServiceCode = String.Empty;
+            modemID = String.Empty;
             connected = false;
         }
 

@@ -107,6 +107,27 @@ namespace TransportManager.Tests
         }
 
         [Fact]
+        public void RepliesWithCharactersBeyondASCIIKeepTheirLength()
+        {
+            TcpListener modem = Modem(WirelessModemBluetree.BLUETREE_PORT, command => "Réseau: OK\r\n");
+            try
+            {
+                Assert.True(SocketManager.ConnectSocket("127.0.0.1", WirelessModemBluetree.BLUETREE_PORT.ToString()));
+                string prompt = "", reply = "";
+                Device.WaitFor(() => (prompt += SocketManager.GetMessage()).Length > 0, "the prompt");
+                SocketManager.SendMessage("AT");
+                Device.WaitFor(() => (reply += SocketManager.GetMessage()).Contains("OK"), "the reply");
+
+                Assert.Equal("Réseau: OK\r\n", reply);
+            }
+            finally
+            {
+                SocketManager.DisconnectSocket();
+                modem.Stop();
+            }
+        }
+
+        [Fact]
         public void AccessCodesRejectBadAddresses()
         {
             WirelessModemBluetree modem = new WirelessModemBluetree();

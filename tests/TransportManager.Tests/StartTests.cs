@@ -76,7 +76,7 @@ namespace TransportManager.Tests
         }
 
         [Fact]
-        public void MissingWirelessDNSIsCreatedWithTheDefaultServers()
+        public void MissingOrUnreadableWirelessDNSIsCreatedWithTheDefaultServers()
         {
             string empty = Path.Combine(Device.Folder, "empty");
             Directory.CreateDirectory(empty);
@@ -87,6 +87,13 @@ namespace TransportManager.Tests
 
                 Assert.Contains("p00003.wireless.example", File.ReadAllText(Path.Combine(empty, @"c:\viper\Wireless\WirelessDNS.xml")));
                 Assert.Equal("http://p00003.wireless.example/", WirelessDNS.siteList[(int)WirelessDNS.siteIndex.WIRELESS_REGISTRATION_SERVER].address);
+
+                // a file that can't be parsed is made again in the same way
+                File.WriteAllText(@"c:\viper\Wireless\WirelessDNS.xml", "not xml");
+                WirelessDNS.siteList = null;
+                WirelessDNS.InitializeDNS();
+
+                Assert.Equal("p00005.wireless.example", WirelessDNS.siteList[(int)WirelessDNS.siteIndex.WIRELESS_ICMP_STATUS].address);
             }
             finally
             {
