@@ -125,30 +125,34 @@ namespace TransportManager
             }
             
             // Each key is matched with Contains, so a later line holding the same text overwrites
-            // an earlier value. A matching line without '=' has no split[1] and throws.
-            while ((line = sr.ReadLine()) != null)
+            // an earlier value. A matching line without '=' has no split[1] and throws;
+            // the file is closed either way.
+            using (sr)
             {
-                string[] split = line.Split(new char[] { '=' });
+                while ((line = sr.ReadLine()) != null)
+                {
+                    string[] split = line.Split(new char[] { '=' });
 
-                // The field names are shifted one place against the ini keys: majorversion fills
-                // the group field, minorversion the major field and maintversion the minor field.
-                if (split[0].Contains("viper.system.majorversion"))
-                {
-                    viperGroup = split[1].Replace(".", "");
-                }
-                else if (line.Contains("viper.system.minorversion"))
-                {
-                    majorVersion = split[1].Replace(".", "");
-                }
-                else if (line.Contains("viper.system.maintversion"))
-                {
-                    minorVersion = split[1].Replace(".", "");
+                    // The field names are shifted one place against the ini keys: majorversion fills
+                    // the group field, minorversion the major field and maintversion the minor field.
+                    if (split[0].Contains("viper.system.majorversion"))
+                    {
+                        viperGroup = split[1].Replace(".", "");
+                    }
+                    else if (line.Contains("viper.system.minorversion"))
+                    {
+                        majorVersion = split[1].Replace(".", "");
+                    }
+                    else if (line.Contains("viper.system.maintversion"))
+                    {
+                        minorVersion = split[1].Replace(".", "");
 
 
-                }
-                else if (line.Contains("viper.system.buildversion"))
-                {
-                    buildVersion = split[1].Replace(".", "");
+                    }
+                    else if (line.Contains("viper.system.buildversion"))
+                    {
+                        buildVersion = split[1].Replace(".", "");
+                    }
                 }
             }
 

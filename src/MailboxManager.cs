@@ -244,12 +244,16 @@ namespace TransportManager
 			
 			System.Diagnostics.Process myprocess = System.Diagnostics.Process.Start(startInfo);
 
-			// Waits at most 200000 ms (200 s); if the utility is still running, the manifest is
-			// not read and "unknown" is returned.
+			// Waits at most 200000 ms (200 s); a utility still running then is ended, the manifest
+			// is not read and "unknown" is returned.
 			myprocess.WaitForExit(200000);
+			bool exited = myprocess.HasExited;
+			if (!exited)
+				myprocess.Kill();
+			myprocess.Dispose();
 
 
-			if (myprocess.HasExited)
+			if (exited)
 			{
 				if ( System.IO.File.Exists( GlobalInfo.TEMP_FOLDER + "\\manifest.txt")  )
 				{
@@ -259,6 +263,8 @@ namespace TransportManager
 		                 
 						// A manifest without a PackageType key also yields "unknown".
 						packageType        =  kvFile.GetString("PackageType", "unknown");  
+						// its finalizer would save the manifest again after the delete below
+						GC.SuppressFinalize(kvFile);
 
 						// delete local manifest file from temp folder
 						System.IO.File.Delete(   GlobalInfo.TEMP_FOLDER + "\\manifest.txt");    

@@ -20,14 +20,16 @@ namespace TransportManager
             // reset flag
             bool restart = false;
 
+            // set once, before the first window: a restart after a window was made can't set them
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
             // loop if we are going to restart application after a fatal crash and unhandled exception
             do
             {
                 try
                 {
                     restart = false;
-                    Application.EnableVisualStyles();
-                    Application.SetCompatibleTextRenderingDefault(false);
                     Application.Run(new Form1());
                 }
                 catch (Exception ex)

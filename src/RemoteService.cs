@@ -122,7 +122,10 @@ namespace TransportManager
                     log.Write(MessageHeader.STATUS, "[IP: " + GlobalInfo.repeaterIP + " Port: " + GlobalInfo.serverPort + " Session ID: " + sessionID + "]", funcName);
                     string arguments = "-id:"+ sessionID +" -autoreconnect -connect " + GlobalInfo.repeaterIP + "::" + GlobalInfo.serverPort + " -run";
 
-                    Process.Start(serviceName, arguments);
+                    // the viewer runs on its own; its process handle is released at once
+                    using (Process.Start(serviceName, arguments))
+                    {
+                    }
 
                     Thread.Sleep(1000);
 
@@ -142,10 +145,11 @@ namespace TransportManager
 
         public bool IsServiceRunning(string serviceName)
         {
-            ServiceController serviceController = new ServiceController(serviceName);
-
-            if (serviceController.Status == ServiceControllerStatus.Running)
-                return true;
+            using (ServiceController serviceController = new ServiceController(serviceName))
+            {
+                if (serviceController.Status == ServiceControllerStatus.Running)
+                    return true;
+            }
             return false;
         }
 

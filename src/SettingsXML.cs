@@ -59,8 +59,9 @@ namespace TransportManager
                     reader = null;
                 }
              }
-            catch (Exception)
+            catch (Exception e)
             {
+                TMLog.Logger.Write(MessageHeader.ERROR, e.Message, "SettingsXML");
             }
             finally
             {
@@ -512,10 +513,12 @@ namespace TransportManager
         }
         /// <summary>
         /// Collects text nodes until the end tag of the same name; an element with no text adds
-        /// nothing and so stays unset.
+        /// nothing and so stays unset, and an empty element (no end tag) is passed over.
         /// </summary>
         private void ReadValue(XmlTextReader reader, ArrayList list, string tag)
         {
+            if (reader.IsEmptyElement)
+                return;
             while (reader.Read())
             {
                 switch (reader.NodeType)

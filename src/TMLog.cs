@@ -39,33 +39,32 @@ namespace TransportManager
                 switch (type)
                 {
                     case MessageHeader.ERROR:
-                        // The record is passed as a format string, so braces inside a message can
-                        // make the *Format call fail.
-                        log.ErrorFormat(record);
+                        // The record is logged as it is, braces and all; it is no format string.
+                        log.Error(record);
                         break;
                     case MessageHeader.MESSAGE:
-                        log.InfoFormat(record);
+                        log.Info(record);
                         break;
                     case MessageHeader.MODEM:
-                        log.DebugFormat(record);
+                        log.Debug(record);
                         break;
                     case MessageHeader.STATUS:
-                        log.InfoFormat(record);
+                        log.Info(record);
                         break;
                     case MessageHeader.TEST:
-                        log.DebugFormat(record);
+                        log.Debug(record);
                         break;
                     case MessageHeader.DEBUG:
-                        log.DebugFormat(record);
+                        log.Debug(record);
                         break;
                     case MessageHeader.TRACE:
-                        log.DebugFormat(record);
+                        log.Debug(record);
                         break;
                     case MessageHeader.TRANSFER:
-                        log.InfoFormat(record);
+                        log.Info(record);
                         break;
                     default:
-                        log.DebugFormat(record);
+                        log.Debug(record);
                         break;
                 }
 

@@ -168,60 +168,69 @@ namespace TransportManager
             // keep track of index
             int index = -1;
 
-            // continually read XML Node until end of file
-            while (xmlReader.Read())
+            try
             {
-                // Only detect Node Elements.
-                if (xmlReader.NodeType != XmlNodeType.Element)
-                    continue;
+                // continually read XML Node until end of file
+                while (xmlReader.Read())
+                {
+                    // Only detect Node Elements.
+                    if (xmlReader.NodeType != XmlNodeType.Element)
+                        continue;
 
-                if (xmlReader.Name == "file")
-                {
-                    index++;
-                    fileList[index] = new TransferedFile();
-                }
+                    if (xmlReader.Name == "file")
+                    {
+                        index++;
+                        fileList[index] = new TransferedFile();
+                    }
 
-                // file name
-                if (xmlReader.Name == "name")
-                {
-                    fileList[index].fileName = ReadNodeValue(xmlReader, xmlReader.Name);
-                }
-                // date
-                else if (xmlReader.Name == "date")
-                {
-                    // date/time 
-                    fileList[index].date = ReadNodeValue(xmlReader, xmlReader.Name);
-                }
-                // file size
-                else if (xmlReader.Name == "fileSize")
-                {
-                    fileList[index].fileSize = ReadNodeValue(xmlReader, xmlReader.Name);
-                }
-                else if (xmlReader.Name == "fileType")
-                {
-                    fileList[index].fileType = ReadNodeValue(xmlReader, xmlReader.Name);
-                }
-                else if (xmlReader.Name == "transferDirection")
-                {
-                    fileList[index].transferDirection = ReadNodeValue(xmlReader, xmlReader.Name);
-                }
+                    // file name
+                    if (xmlReader.Name == "name")
+                    {
+                        fileList[index].fileName = ReadNodeValue(xmlReader, xmlReader.Name);
+                    }
+                    // date
+                    else if (xmlReader.Name == "date")
+                    {
+                        // date/time 
+                        fileList[index].date = ReadNodeValue(xmlReader, xmlReader.Name);
+                    }
+                    // file size
+                    else if (xmlReader.Name == "fileSize")
+                    {
+                        fileList[index].fileSize = ReadNodeValue(xmlReader, xmlReader.Name);
+                    }
+                    else if (xmlReader.Name == "fileType")
+                    {
+                        fileList[index].fileType = ReadNodeValue(xmlReader, xmlReader.Name);
+                    }
+                    else if (xmlReader.Name == "transferDirection")
+                    {
+                        fileList[index].transferDirection = ReadNodeValue(xmlReader, xmlReader.Name);
+                    }
 
+                }
             }
-
-            // clean up XML file
-            xmlReader.Close();
+            finally
+            {
+                // clean up XML file, also when a malformed entry throws
+                xmlReader.Close();
+            }
             xmlReader = null;
 
         }
 
         /// <summary>
         /// Returns the last text node before the matching end tag. Any other node type resets it to
-        /// null, so a comment after the text yields null.
+        /// null, so a comment after the text yields null. An empty element gives an empty string.
         /// </summary>
         private string ReadNodeValue(XmlTextReader reader, string tag)
         {
             // default value is empty
             string value = string.Empty;
+
+            // an empty element has no end tag to read up to
+            if (reader.IsEmptyElement)
+                return value;
 
             // read until the end tag
             while (reader.Read())

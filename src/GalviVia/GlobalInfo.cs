@@ -215,23 +215,32 @@ namespace GalviVia
                     return false;
                 }
 
-                // read line by line
-                while ((input = reader.ReadLine()) != null)
+                try
                 {
-                    // split read information
-                    String[] tokens = input.Split(new char[] { '=' });
+                    // read line by line
+                    while ((input = reader.ReadLine()) != null)
+                    {
+                        // split read information
+                        String[] tokens = input.Split(new char[] { '=' });
 
-                    // what information is located at the token
-                    if (tokens[0].Contains("repeaterIP"))
-                        GlobalInfo.repeaterIP = tokens[1];
-                    else if (tokens[0].Contains("serverPort"))
-                        GlobalInfo.serverPort = tokens[1];
-                    else if (tokens[0].Contains("sessionID"))
-                        GlobalInfo.settings.RemoteServiceCode = tokens[1];
+                        // a line without a value is passed over
+                        if (tokens.Length < 2)
+                            continue;
+
+                        // what information is located at the token
+                        if (tokens[0].Contains("repeaterIP"))
+                            GlobalInfo.repeaterIP = tokens[1];
+                        else if (tokens[0].Contains("serverPort"))
+                            GlobalInfo.serverPort = tokens[1];
+                        else if (tokens[0].Contains("sessionID"))
+                            GlobalInfo.settings.RemoteServiceCode = tokens[1];
+                    }
                 }
-
-                // release the file
-                reader.Close();
+                finally
+                {
+                    // release the file
+                    reader.Close();
+                }
 
                 // update settings file
                 GlobalInfo.settings.SaveSettings();

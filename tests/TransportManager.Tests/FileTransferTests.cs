@@ -74,6 +74,12 @@ namespace TransportManager.Tests
                 Assert.Contains("<name>job.zip</name>", history);
                 Assert.True(history.IndexOf("<fileType>Prescription</fileType>") < history.IndexOf("<fileType>Left</fileType>"));
                 Assert.Contains("<fileSize>" + job.Length + "</fileSize>", history);
+
+                // the manifest read for the type stays deleted, so a package without one is unknown
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                File.WriteAllBytes("plain.zip", Package(null, 10));
+                Assert.Equal("unknown", MailboxManager.GetPackageType("plain.zip"));
             }
         }
 
@@ -112,7 +118,7 @@ namespace TransportManager.Tests
         {
             TransferHistoryXML.InitTxRecvHistoryFile();
             for (int i = 1; i <= 26; i++)
-                TransferHistoryXML.AddFileToList("file" + i + ".zip", "date" + i, i.ToString(), "type" + i, "upload");
+                TransferHistoryXML.AddFileToList("file" + i + ".zip", i == 26 ? "" : "date" + i, i.ToString(), "type" + i, "upload");
             TransferHistoryXML.SaveTxRecvHistoryFile();
 
             typeof(TransferHistoryXML).GetField("fileList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -120,6 +126,7 @@ namespace TransportManager.Tests
 
             Assert.Equal(25, files.Length);
             Assert.Equal("file26.zip", files[0].fileName);
+            Assert.Equal("", files[0].date);
             Assert.Equal("type26", files[0].fileType);
             Assert.Equal("file2.zip", files[24].fileName);
             Assert.Equal("date2", files[24].date);

@@ -18,7 +18,8 @@ namespace TransportManager.Tests
         [Fact]
         public void DebugModeShowsTheDebugWindowWithLogRecords()
         {
-            Device.WriteSettings("<debug-mode>true</debug-mode><poll-time-min>7</poll-time-min>");
+            // an empty element before them does not swallow the settings that follow
+            Device.WriteSettings("<device-id /><debug-mode>true</debug-mode><poll-time-min>7</poll-time-min>");
             using (TestForm form = new TestForm())
             {
                 try
