@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.IO;
 using System.Xml;
-using System.Reflection;
-using TransportManager.RabbitMQClient;
 using GalviVia;
 
 namespace TransportManager

@@ -1,5 +1,3 @@
-using Slingshot.HighAvailabilityMessaging;
-
 namespace TransportManager
 {
     // feature flag register

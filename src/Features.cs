@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using TransportManager;
 using GalviVia;
 
 namespace TransportManager

@@ -1,14 +1,8 @@
 using System;
-using System.ComponentModel;
-using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using System.Diagnostics;
-using System.Windows;
-using System.Runtime.InteropServices;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 
 
 using WindowsMessages;

@@ -1,7 +1,5 @@
 using System;
-using System.ServiceProcess;
 using System.IO;
-using System.Net.Sockets;
 using System.Diagnostics;
 
 using GalviVia;

@@ -1,14 +1,3 @@
-using System.Runtime.CompilerServices;
-using System.Windows.Forms;
-using GalviVia;
-using log4net;
-using log4net.Appender;
-using log4net.Config;
-using log4net.Layout;
-using log4net.Repository.Hierarchy;
-using log4net.Util;
-using log4net.Core;
-
 namespace TransportManager
 {
     /// <summary>

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.ServiceProcess;
 using System.Diagnostics;
-using TransportManager;
 using System.IO;
 using GalviVia;
 

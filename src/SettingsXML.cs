@@ -2,7 +2,6 @@ using System.IO;
 using System.Collections;
 using System.Xml;
 using System;
-using System.Security.Cryptography;
 using GalviVia;
 
 namespace TransportManager

@@ -1,7 +1,6 @@
 using System;
 using Slingshot.HighAvailabilityMessaging.Bots;
 using Slingshot.HighAvailabilityMessaging.Bots.Config;
-using Slingshot.HighAvailabilityMessaging;
 using Slingshot.HighAvailabilityMessaging.MessagingTypes;
 
 namespace TransportManager.RabbitMQClient

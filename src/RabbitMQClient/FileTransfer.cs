@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.IO;
-using System.Security.Permissions;
 using Slingshot.HighAvailabilityMessaging.MessagingTypes;
 using Slingshot.HighAvailabilityMessaging.Bots;
 using Slingshot.HighAvailabilityMessaging.Bots.FileTransfer;

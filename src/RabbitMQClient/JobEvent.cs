@@ -1,8 +1,6 @@
 using System;
-using System.Net.NetworkInformation;
 using System.Reflection;
 using Slingshot.HighAvailabilityMessaging.Bots.Config;
-using System.Diagnostics;
 using Slingshot.HighAvailabilityMessaging.Bots;
 using Slingshot.HighAvailabilityMessaging.MessagingTypes;
 using Slingshot.HighAvailabilityMessaging.Utilities;

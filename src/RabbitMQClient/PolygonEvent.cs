@@ -3,7 +3,6 @@ using Slingshot.HighAvailabilityMessaging.Bots;
 using Slingshot.HighAvailabilityMessaging.Bots.Config;
 using Slingshot.HighAvailabilityMessaging.MessagingTypes;
 using Slingshot.HighAvailabilityMessaging.Utilities;
-using TransportManager;
 
 namespace TransportManager.RabbitMQClient
 {

@@ -1,5 +1,4 @@
 using System;
-using Slingshot.HighAvailabilityMessaging;
 using Slingshot.HighAvailabilityMessaging.Bots;
 using Slingshot.HighAvailabilityMessaging.Bots.Config;
 using Slingshot.HighAvailabilityMessaging.MessagingTypes;

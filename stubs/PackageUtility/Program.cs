@@ -1,6 +1,5 @@
 // Stand-in for the maker's package utility: only the unzipfile command the transport manager runs.
 using System;
-using System.IO;
 using System.IO.Compression;
 
 namespace PackageUtility

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using GalviVia;
 using log4net.Appender;
 using TransportManager.RabbitMQClient;
 using WindowsMessages;
