@@ -22,10 +22,10 @@ namespace TransportManager
         Timer signalStrength = new Timer();
         String vncCode = String.Empty;
         /// <summary>
-        /// -130 stands for "no signal"; it is also the reset value whenever the modem reading is
-        /// out of range or the network drops.
+        /// BAD_SIGNAL (-130) stands for "no signal"; it is also the reset value whenever the modem
+        /// reading is out of range or the network drops.
         /// </summary>
-        int modemSignal = -130;
+        int modemSignal = GlobalInfo.BAD_SIGNAL;
         String modemID = String.Empty;
 
         private TMLog log = TMLog.Logger;
@@ -79,14 +79,14 @@ namespace TransportManager
                 log.Write(MessageHeader.STATUS, "Signal Strength [" + modemSignal + "]", methodBase);
                 log.Write(MessageHeader.STATUS, "VNC Code [" + vncCode + "]", methodBase);
                 log.Write(MessageHeader.STATUS, "Modem ID [" + modemID + "]", methodBase);
-                // Readings outside -110..-30, or exactly 0, count as lost signal. For example,
-                // -115 or -20 resets to -130, while -75 is kept.
-                if ((modemSignal < -110) ||
-                    (modemSignal > -30) ||
+                // Readings outside MIN_SIGNAL..MAX_SIGNAL (-110..-30), or exactly 0, count as lost
+                // signal. For example, -115 or -20 resets to BAD_SIGNAL, while -75 is kept.
+                if ((modemSignal < GlobalInfo.MIN_SIGNAL) ||
+                    (modemSignal > GlobalInfo.MAX_SIGNAL) ||
                     (modemSignal == 0))
                 {
                     log.Write(MessageHeader.STATUS, "Lost signal from modem", methodBase);
-                    modemSignal = -130;
+                    modemSignal = GlobalInfo.BAD_SIGNAL;
                 }
             }
 
@@ -161,9 +161,10 @@ namespace TransportManager
                 zulu.PostMsg(44552, (IntPtr)modemSignal);
                 zulu.PostMsg(44559, (IntPtr)modemSignal);
 
-                // The flag is set when the link is down. 256 marks Ethernet and 64 marks internet.
-                GlobalInfo.flags.SetStatus(!GlobalInfo.ethernetConnected, 256);
-                GlobalInfo.flags.SetStatus(!GlobalInfo.internetConnected, 64);
+                // The flag is set when the link is down: NO_SUPPORT_NETWORK_DEVICE marks Ethernet
+                // and UNREACHABLE_HOST marks internet.
+                GlobalInfo.flags.SetStatus(!GlobalInfo.ethernetConnected, (int)STATUS_FLAGS.NO_SUPPORT_NETWORK_DEVICE);
+                GlobalInfo.flags.SetStatus(!GlobalInfo.internetConnected, (int)STATUS_FLAGS.UNREACHABLE_HOST);
                 GlobalInfo.flags.SendStatus();
             }            
         }
@@ -172,7 +173,7 @@ namespace TransportManager
         {
             GlobalInfo.ethernetConnected = false;
             GlobalInfo.internetConnected = false;
-            modemSignal = -130;
+            modemSignal = GlobalInfo.BAD_SIGNAL;
             vncCode = String.Empty;
             modemID = String.Empty;
         }
@@ -238,7 +239,7 @@ namespace TransportManager
                 }
 
                 // give network a bit of time to recover
-                System.Threading.Thread.Sleep(1000);
+                System.Threading.Thread.Sleep(GlobalInfo.ONE_SECOND);
             }
 
             pingRequest.Dispose();

@@ -8,8 +8,8 @@ namespace TransportManager
     {
         public enum FeatureType { VNC, WEB, DFT, RTDR_EVENT, JOB_EVENT, WEB_EVENT };
         /// <summary>
-        /// Bit flags: 0x01 wireless capable, 0x02 WEB, 0x04 VNC, 0x08 DFT, 0x10 RTDR_EVENT, 0x20
-        /// JOB_EVENT, 0x40 WEB_EVENT.
+        /// Bits of FEATURE_FLAGS: FC_REGISTERED for a wireless capable device, then one bit for
+        /// each feature type.
         /// </summary>
         private int features;
         private MessagingManager zulu;
@@ -48,19 +48,19 @@ namespace TransportManager
         {
             if (GlobalInfo.WirelessCapable())
             {
-                SetFeatures(true, 0x01);
+                SetFeatures(true, (int)FEATURE_FLAGS.FC_REGISTERED);
                 if (type == FeatureType.WEB)
-                    SetFeatures(featureStatus, 0x02);
+                    SetFeatures(featureStatus, (int)FEATURE_FLAGS.WEB_ACCESS_ALLOWED);
                 else if (type == FeatureType.VNC)
-                    SetFeatures(featureStatus, 0x04);
+                    SetFeatures(featureStatus, (int)FEATURE_FLAGS.REMOTE_SERVICE_ALLOWED);
                 else if (type == FeatureType.DFT)
-                    SetFeatures(featureStatus, 0x08);
+                    SetFeatures(featureStatus, (int)FEATURE_FLAGS.DFT_EVENT_ALLOWED);
                 else if (type == FeatureType.RTDR_EVENT)
-                    SetFeatures(featureStatus, 0x10);
+                    SetFeatures(featureStatus, (int)FEATURE_FLAGS.RTDR_EVENT_ALLOWED);
                 else if (type == FeatureType.JOB_EVENT)
-                    SetFeatures(featureStatus, 0x20);
+                    SetFeatures(featureStatus, (int)FEATURE_FLAGS.JOB_EVENT_ALLOWED);
                 else if (type == FeatureType.WEB_EVENT)
-                    SetFeatures(featureStatus, 0x40);
+                    SetFeatures(featureStatus, (int)FEATURE_FLAGS.WEB_EVENT_ALLOWED);
             }
             SendFeatures();
         }

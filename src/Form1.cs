@@ -83,10 +83,10 @@ namespace TransportManager
             if (GlobalInfo.settings.SignalStrengthPoll == null) GlobalInfo.settings.SignalStrengthPoll = "5";
 
             // syncronization timer for checking for outbox files and registration status
-            GlobalInfo.serverPollInterval = Convert.ToInt32(GlobalInfo.settings.PollTime) * 60 * 1000; // 5 minutes
+            GlobalInfo.serverPollInterval = Convert.ToInt32(GlobalInfo.settings.PollTime) * GlobalInfo.MS_PER_MINUTE; // 5 minutes
 
             // polling timer for building and sending signal strength messages
-            GlobalInfo.signalPollInterval = Convert.ToInt32(GlobalInfo.settings.SignalStrengthPoll) * 1000; // 5 seconds
+            GlobalInfo.signalPollInterval = Convert.ToInt32(GlobalInfo.settings.SignalStrengthPoll) * GlobalInfo.MS_PER_SECOND; // 5 seconds
 
             // Replaces the designer's fixed 300000 ms; with PollTime "5" the interval is 5 * 60 *
             // 1000 = 300000 ms, but PollTime "30" gives 1800000 ms. A non-numeric setting makes
@@ -332,7 +332,7 @@ namespace TransportManager
                 case (int)WM.POLL_PERIOD_FCA_TM:
                     // WParam is taken as minutes, e.g. 30 gives 1800000 ms, and the running sync
                     // timer takes the new period.
-                    GlobalInfo.serverPollInterval = (int)m.WParam * 60 * 1000; // ex 30 minutes
+                    GlobalInfo.serverPollInterval = (int)m.WParam * GlobalInfo.MS_PER_MINUTE; // ex 30 minutes
                     syncClock.Interval = GlobalInfo.serverPollInterval;
                     break;
 

@@ -22,7 +22,7 @@ namespace TransportManager
             
             // Every hour the timer posts a message while VNC is active; it starts only after a
             // successful start.
-            vpnActive.Interval = 3600000; // 1 Hour
+            vpnActive.Interval = GlobalInfo.ONE_HOUR;
             vpnActive.Tick += new EventHandler(SyncronizationTick);
         }
 
@@ -34,18 +34,18 @@ namespace TransportManager
 
                 if (retVal)
                 {
-                    GlobalInfo.flags.SetStatus(false, 8);
-                    GlobalInfo.flags.SetStatus(true, 32);
+                    GlobalInfo.flags.SetStatus(false, (int)STATUS_FLAGS.REMOTE_SERVICE_START_FAILURE);
+                    GlobalInfo.flags.SetStatus(true, (int)STATUS_FLAGS.REMOTE_SERVICE_ACTIVE);
                     vpnActive.Start();
                     zulu.PostMsg(44553u);
                     VNCStatus = true;
                 }
                 else // start service failed
                 {
-                    // Setting bit 8 and then clearing it right away leaves it cleared; any
-                    // observer of SetStatus sees the pulse.
-                    GlobalInfo.flags.SetStatus(true, 8);
-                    GlobalInfo.flags.SetStatus(false, 8);
+                    // Setting the start-failure bit and then clearing it right away leaves it
+                    // cleared; any observer of SetStatus sees the pulse.
+                    GlobalInfo.flags.SetStatus(true, (int)STATUS_FLAGS.REMOTE_SERVICE_START_FAILURE);
+                    GlobalInfo.flags.SetStatus(false, (int)STATUS_FLAGS.REMOTE_SERVICE_START_FAILURE);
                     VNCStatus = false;
                 }
                 return retVal;
@@ -53,8 +53,8 @@ namespace TransportManager
             catch(InvalidOperationException err)
             {
                 log.Write(MessageHeader.ERROR, err.Message, "StartRemoteService");
-                GlobalInfo.flags.SetStatus(true, 8);
-                GlobalInfo.flags.SetStatus(false, 8);
+                GlobalInfo.flags.SetStatus(true, (int)STATUS_FLAGS.REMOTE_SERVICE_START_FAILURE);
+                GlobalInfo.flags.SetStatus(false, (int)STATUS_FLAGS.REMOTE_SERVICE_START_FAILURE);
                 VNCStatus = false;
                 return false;
             }
@@ -71,13 +71,13 @@ namespace TransportManager
             catch (InvalidOperationException err)
             {
                 log.Write(MessageHeader.ERROR, err.Message, "StopRemoteService");
-                GlobalInfo.flags.SetStatus(true, 16);
-                GlobalInfo.flags.SetStatus(false, 16);
+                GlobalInfo.flags.SetStatus(true, (int)STATUS_FLAGS.REMOTE_SERVICE_STOP_FAILURE);
+                GlobalInfo.flags.SetStatus(false, (int)STATUS_FLAGS.REMOTE_SERVICE_STOP_FAILURE);
                 return false;
             }
 
-            // 48 is 16|32, so this clears both the stop-error bit and the running bit together.
-            GlobalInfo.flags.SetStatus(false, 48);
+            // This clears both the stop-error bit and the running bit together.
+            GlobalInfo.flags.SetStatus(false, (int)(STATUS_FLAGS.REMOTE_SERVICE_STOP_FAILURE | STATUS_FLAGS.REMOTE_SERVICE_ACTIVE));
             zulu.PostMsg(44554u);
             VNCStatus = false;
             return true;
@@ -125,7 +125,7 @@ namespace TransportManager
                     {
                     }
 
-                    Thread.Sleep(1000);
+                    Thread.Sleep(GlobalInfo.ONE_SECOND);
 
                     return true;
                 }

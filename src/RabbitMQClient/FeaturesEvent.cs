@@ -147,8 +147,8 @@ namespace TransportManager.RabbitMQClient
         }
 
         /// <summary>
-        /// Web browser and VNC share status bit 0x00000080; whichever handler runs last decides
-        /// that bit.
+        /// Web browser and VNC share status bit NOT_REGISTERED; whichever handler runs last
+        /// decides that bit.
         /// </summary>
         void OnWebBrowserFrameFeatureReceived(FeatureListenerBot sender, FrameFeature featureFrame, string replyTo)
         {
@@ -162,7 +162,7 @@ namespace TransportManager.RabbitMQClient
             EventGlobal.WebBrowserEnabled = featureFrame.Active;
 
             // set status
-            GalviVia.GlobalInfo.flags.SetStatus((EventGlobal.WebBrowserEnabled != true), 0x00000080);
+            GalviVia.GlobalInfo.flags.SetStatus((EventGlobal.WebBrowserEnabled != true), (int)STATUS_FLAGS.NOT_REGISTERED);
 
             // update features  
             GalviVia.GlobalInfo.features.UpdateFeatures(Features.FeatureType.WEB, featureFrame.Active);
@@ -182,7 +182,7 @@ namespace TransportManager.RabbitMQClient
             EventGlobal.VNCEnabled = featureFrame.Active;
 
             // set status
-            GalviVia.GlobalInfo.flags.SetStatus((EventGlobal.VNCEnabled != true), 0x00000080);
+            GalviVia.GlobalInfo.flags.SetStatus((EventGlobal.VNCEnabled != true), (int)STATUS_FLAGS.NOT_REGISTERED);
 
             // update features
             GalviVia.GlobalInfo.features.UpdateFeatures(Features.FeatureType.VNC, featureFrame.Active);
@@ -334,7 +334,8 @@ namespace TransportManager.RabbitMQClient
         void LogFeatureFrame(FrameFeature featureFrame, string methodName)
         {
             // Every handler calls this first, so any frame, even a stop request, marks slingshot
-            // activated and clears status bit 0x00000080 before the handler sets that bit again.
+            // activated and clears status bit NOT_REGISTERED before the handler sets that bit
+            // again.
             log.Write(MessageHeader.TEST, "Active - " + featureFrame.Active.ToString(), methodName);
             log.Write(MessageHeader.TEST, "Device ID - " + featureFrame.DeviceName, methodName);
             log.Write(MessageHeader.TEST, "feature type - " + featureFrame.FeatureType, methodName);
@@ -350,7 +351,7 @@ namespace TransportManager.RabbitMQClient
             GalviVia.GlobalInfo.slinghotActivated = true;
 
             // update status
-            GalviVia.GlobalInfo.flags.SetStatus(false, 0x00000080);
+            GalviVia.GlobalInfo.flags.SetStatus(false, (int)STATUS_FLAGS.NOT_REGISTERED);
 
             // send status update to main form
             zulu.PostMsg(44561u);

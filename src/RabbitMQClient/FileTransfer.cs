@@ -344,12 +344,12 @@ namespace TransportManager.RabbitMQClient
             // Thresholds are strict. Up to 1024 bytes is always shown as "1 KB", and KB values are
             // truncated: 1536 bytes gives "1 KB". MB and GB show one decimal: 1,572,864 bytes
             // gives "1.5 MB".
-            if (fi.Length > 1073741824L)
-                fileSizeString = string.Format("{0:F1} GB", fileSize / 1073741824f);
-            else if (fi.Length > 1048576L)
-                fileSizeString = string.Format("{0:F1} MB", fileSize / 1048576f);
-            else if (fi.Length > 1024L)
-                fileSizeString = string.Format("{0} KB", fi.Length / 1024);
+            if (fi.Length > GlobalInfo.GIGABYTE)
+                fileSizeString = string.Format("{0:F1} GB", fileSize / GlobalInfo.GIGABYTE);
+            else if (fi.Length > GlobalInfo.MEGABYTE)
+                fileSizeString = string.Format("{0:F1} MB", fileSize / GlobalInfo.MEGABYTE);
+            else if (fi.Length > GlobalInfo.KILOBYTE)
+                fileSizeString = string.Format("{0} KB", fi.Length / GlobalInfo.KILOBYTE);
             else
                 fileSizeString = string.Format("1 KB");
 
