@@ -12,7 +12,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Jobs 6 and 7: files to and from the server, their status frames and the transfer history.
+    /// Files to and from the server, their status frames and the transfer history.
     /// </summary>
     public class FileTransferTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Jobs 4, 5 and 8: services, feature frames from the server and job events, through the bots
+    /// Services, feature frames from the server and job events, through the bots
     /// Form1 starts.
     /// </summary>
     public class MessagingTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Job 11: the modem at the settings' address, its readings and the comm status.
+    /// The modem at the settings' address, its readings and the comm status.
     /// </summary>
     public class ModemTests
     {

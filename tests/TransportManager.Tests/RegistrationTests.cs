@@ -11,7 +11,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Job 2: registration against a registration server this test runs.
+    /// Registration against a registration server this test runs.
     /// </summary>
     public class RegistrationTests
     {

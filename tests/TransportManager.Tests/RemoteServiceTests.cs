@@ -11,7 +11,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Jobs 12 and 14: the remote service (VNC), its status for zulu, and closing.
+    /// The remote service (VNC), its status for zulu, and closing.
     /// </summary>
     public class RemoteServiceTests
     {

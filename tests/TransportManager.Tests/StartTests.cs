@@ -10,7 +10,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Jobs 1 and 15: the start reads the device's files and shows or hides the windows, and an
+    /// The start reads the device's files and shows or hides the windows, and an
     /// exception out of it asks whether to restart.
     /// </summary>
     public class StartTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace TransportManager.Tests
 {
     /// <summary>
-    /// Jobs 3, 9, 10 and 13: what zulu's messages do, and what zulu receives.
+    /// What zulu's messages do, and what zulu receives.
     /// </summary>
     public class ZuluTests
     {
