@@ -173,7 +173,7 @@ namespace TransportManager
                 GlobalInfo.flags.SetStatus(true, (int)Status.Flag.SLINGSHOT);
                 zulu.PostMsg((uint)WM.REG_1_TM_FCA);
 
-                if (GlobalInfo.slinghotActivated)
+                if (GlobalInfo.slingshotActivated)
                 {
                     log.Write(MessageHeader.STATUS, "Message to Viper: is activated", methodName);
                     GlobalInfo.flags.SetStatus(false, (int)Status.Flag.SLINGSHOT);
@@ -214,7 +214,7 @@ namespace TransportManager
             EventGlobal.DisableAllFeatures();
             
             GlobalInfo.slingshotRegistered = false;
-            GlobalInfo.slinghotActivated = false;
+            GlobalInfo.slingshotActivated = false;
             GlobalInfo.features.ClearFeatures();
 
 

@@ -35,11 +35,11 @@ namespace TransportManager
                 {
                     // The dialog appears before logging, so the error is logged only after the
                     // user answers.
-                    DialogResult std = MessageBox.Show("A fatal error occured, would you like to restart the Transport Manager?", "ERROR", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
+                    DialogResult answer = MessageBox.Show("A fatal error occured, would you like to restart the Transport Manager?", "ERROR", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
                     log.Write(MessageHeader.ERROR, ex.Message, "MAIN APP");
                     log.Write(MessageHeader.TRACE, ex.Source, "MAIN APP");
                     log.Write(MessageHeader.TRACE, ex.StackTrace, "MAIN APP");
-                    if (std == DialogResult.Yes)
+                    if (answer == DialogResult.Yes)
                     {
                         restart = true;
                     }

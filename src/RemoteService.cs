@@ -12,7 +12,7 @@ namespace TransportManager
         private const int SERVICE_TIMEOUT = 10000;
         private const string VNC_SERVICE = @"C:\Program Files\UltraVNC\WinVNC.exe";
         private bool VNCStatus;
-        private System.Windows.Forms.Timer vpnActive = new System.Windows.Forms.Timer();
+        private System.Windows.Forms.Timer keepAliveTimer = new System.Windows.Forms.Timer();
         private MessagingManager zulu = new MessagingManager(TargetApp.zulu);
         private TMLog log = TMLog.Logger;
 
@@ -22,8 +22,8 @@ namespace TransportManager
             
             // Every hour the timer posts a message while VNC is active; it starts only after a
             // successful start.
-            vpnActive.Interval = GlobalInfo.ONE_HOUR;
-            vpnActive.Tick += new EventHandler(SyncronizationTick);
+            keepAliveTimer.Interval = GlobalInfo.ONE_HOUR;
+            keepAliveTimer.Tick += new EventHandler(KeepAliveTick);
         }
 
         public bool StartRemoteService()
@@ -36,7 +36,7 @@ namespace TransportManager
                 {
                     GlobalInfo.flags.SetStatus(false, (int)STATUS_FLAGS.REMOTE_SERVICE_START_FAILURE);
                     GlobalInfo.flags.SetStatus(true, (int)STATUS_FLAGS.REMOTE_SERVICE_ACTIVE);
-                    vpnActive.Start();
+                    keepAliveTimer.Start();
                     zulu.PostMsg(44553u);
                     VNCStatus = true;
                 }
@@ -66,7 +66,7 @@ namespace TransportManager
             try
             {
                 StopService(VNC_SERVICE, SERVICE_TIMEOUT);
-                vpnActive.Stop();
+                keepAliveTimer.Stop();
             }
             catch (InvalidOperationException err)
             {
@@ -88,7 +88,7 @@ namespace TransportManager
             return VNCStatus;
         }
 
-        private void SyncronizationTick(object sender, EventArgs e)
+        private void KeepAliveTick(object sender, EventArgs e)
         {
             if (IsRemoteServiceActive())
             {

@@ -93,7 +93,7 @@ namespace GalviVia
         public static bool slingshotRegistered;
 
         // flag to turn on slingshot
-        public static bool slinghotActivated;
+        public static bool slingshotActivated;
 
         // used to determine code paths for implementation
         public enum PLATFORMID { VIPER_PRO, DESKTOP };

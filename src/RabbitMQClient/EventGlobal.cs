@@ -94,8 +94,8 @@ namespace TransportManager.RabbitMQClient
                 log.Write(MessageHeader.TEST, "message tag - " + tag, "GetEverestMessage");
                 log.Write(MessageHeader.TEST, "message data - " + data, "GetEverestMessage");
                 // Polygon text is a comma-separated list, and each item is logged on its own line.
-                string[] polygonConentns = polygon.Split(',');
-                foreach (string item in polygonConentns)
+                string[] polygonContents = polygon.Split(',');
+                foreach (string item in polygonContents)
                 {
                     log.Write(MessageHeader.TEST, item, "GetEverestMessage");
                 }
@@ -115,14 +115,13 @@ namespace TransportManager.RabbitMQClient
         }
         public static void SendEverestMessage(string tag, string data, string polygon)
         {
-            int results = 0;
             // Sends to every running process with the target app's name, using its main window
             // handle. If no such process is running, nothing is sent.
             Process[] AppRunning = Process.GetProcessesByName(
                 Slingshot.HighAvailabilityMessaging.MessagingTypes.TargetApp.zulu.ToString());
             foreach (Process p in AppRunning)
             {
-                results = WmCpyDta_SendMessage_sTagData(p.MainWindowHandle.ToInt32(), 0, tag, data, polygon);
+                WmCpyDta_SendMessage_sTagData(p.MainWindowHandle.ToInt32(), 0, tag, data, polygon);
             }
         }
         #endregion

@@ -162,7 +162,7 @@ namespace TransportManager.RabbitMQClient
             EventGlobal.WebBrowserEnabled = featureFrame.Active;
 
             // set status
-            GalviVia.GlobalInfo.flags.SetStatus((EventGlobal.WebBrowserEnabled != true), (int)STATUS_FLAGS.NOT_REGISTERED);
+            GalviVia.GlobalInfo.flags.SetStatus(!EventGlobal.WebBrowserEnabled, (int)STATUS_FLAGS.NOT_REGISTERED);
 
             // update features  
             GalviVia.GlobalInfo.features.UpdateFeatures(Features.FeatureType.WEB, featureFrame.Active);
@@ -182,7 +182,7 @@ namespace TransportManager.RabbitMQClient
             EventGlobal.VNCEnabled = featureFrame.Active;
 
             // set status
-            GalviVia.GlobalInfo.flags.SetStatus((EventGlobal.VNCEnabled != true), (int)STATUS_FLAGS.NOT_REGISTERED);
+            GalviVia.GlobalInfo.flags.SetStatus(!EventGlobal.VNCEnabled, (int)STATUS_FLAGS.NOT_REGISTERED);
 
             // update features
             GalviVia.GlobalInfo.features.UpdateFeatures(Features.FeatureType.VNC, featureFrame.Active);
@@ -348,7 +348,7 @@ namespace TransportManager.RabbitMQClient
             log.Write(MessageHeader.TEST, "virtual host - " + featureFrame.VirtualHost, methodName);
 
             // set slingshot flag
-            GalviVia.GlobalInfo.slinghotActivated = true;
+            GalviVia.GlobalInfo.slingshotActivated = true;
 
             // update status
             GalviVia.GlobalInfo.flags.SetStatus(false, (int)STATUS_FLAGS.NOT_REGISTERED);

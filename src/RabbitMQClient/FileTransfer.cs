@@ -41,7 +41,7 @@ namespace TransportManager.RabbitMQClient
         /// </summary>
         private static readonly FileTransfer fileTransfer = new FileTransfer();
         private Thread createSenderThread = null;
-        private Thread createListenderThread = null;
+        private Thread createListenerThread = null;
         private Thread createStatusSenderThread = null;
         private string replyTo = null;
         private FrameFeature featureFrame = null;
@@ -101,7 +101,7 @@ namespace TransportManager.RabbitMQClient
             fileSender = null;
             fileListener = null;
             createSenderThread = null;
-            createListenderThread = null;
+            createListenerThread = null;
         }
 
         /// <summary>
@@ -392,10 +392,10 @@ namespace TransportManager.RabbitMQClient
         /// </summary>
         public void StartListener()
         {
-            if (!listenerInitiated && createListenderThread == null && GlobalInfo.WirelessCapable())
+            if (!listenerInitiated && createListenerThread == null && GlobalInfo.WirelessCapable())
             {
-                createListenderThread = new Thread(InitializeDFTListener);
-                createListenderThread.Start();
+                createListenerThread = new Thread(InitializeDFTListener);
+                createListenerThread.Start();
             }
         }
 
@@ -465,7 +465,7 @@ namespace TransportManager.RabbitMQClient
             log.Write(MessageHeader.STATUS, "start listening service", methodName);
             fileListener.StartListening();
             listenerInitiated = true;
-            createListenderThread = null;
+            createListenerThread = null;
             log.Write(MessageHeader.STATUS, "Exit", methodName);
         }
 

@@ -58,8 +58,7 @@ namespace TransportManager.RabbitMQClient
         /// </summary>
         static public void ParsePolygonData(String input)
         {
-            String parse = input;
-            String[] split = parse.Split(new char[] { ',' });
+            String[] split = input.Split(new char[] { ',' });
             PolygonData polygonData = new PolygonData();
             foreach (String val in split)
             {

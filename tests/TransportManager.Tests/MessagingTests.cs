@@ -56,7 +56,7 @@ namespace TransportManager.Tests
             {
                 device.Feature("WebBrowser", true);
                 Assert.True(EventGlobal.WebBrowserEnabled);
-                Assert.True(GlobalInfo.slinghotActivated);
+                Assert.True(GlobalInfo.slingshotActivated);
                 Assert.Equal(0, GlobalInfo.flags.GetStatus() & 0x80);
 
                 device.Feature("VNC", false);

@@ -51,7 +51,7 @@ namespace TransportManager.Tests
                 Assert.Equal("44551 " + GlobalInfo.flags.GetStatus() + " 0", zulu.Received.Last());
 
                 object remoteService = typeof(Form1).GetField("myRemoteService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device.Form);
-                remoteService.GetType().GetMethod("SyncronizationTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(remoteService, new object[] { null, EventArgs.Empty });
+                remoteService.GetType().GetMethod("KeepAliveTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(remoteService, new object[] { null, EventArgs.Empty });
                 Assert.Contains("44555 0 0", zulu.Received);
 
                 device.Form.Post(WM.REGISTER_NOW_FCA_TM);
