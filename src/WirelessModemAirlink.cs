@@ -95,7 +95,7 @@ namespace TransportManager
             signal = GetSignalStrength("");
             ip = GetIPAddress("");
 
-            if (signal > -120 && signal < -20 && ip != string.Empty)
+            if (signal > GalviVia.GlobalInfo.WEAK_SIGNAL && signal < -20 && ip != string.Empty)
                 return true;
             else
                 return false;
@@ -108,7 +108,7 @@ namespace TransportManager
         public override int GetSignalStrength(string inputStr)
         {
             string funcName = new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name;
-            bool timeToExit = true;
+            bool keepReading = true;
             int count = 0;
             int signal = 0;
             
@@ -117,9 +117,9 @@ namespace TransportManager
             
             SocketManager.SendMessage(WirelessModemAirlink.AIRLINK_GET_SIGNAL);
 
-            // Despite its name, timeToExit is true while looping. The first line containing '-' is
-            // taken as the RSSI. A parse error is logged and 0 is returned.
-            while (timeToExit)
+            // The first line containing '-' is taken as the RSSI. A parse error is logged and 0 is
+            // returned.
+            while (keepReading)
             {
                 messageIn = SocketManager.GetMessage();
 
@@ -134,7 +134,7 @@ namespace TransportManager
                             if (str_values[i].Contains("-"))
                             {
                                 signal = Convert.ToInt32(str_values[i]);
-                                timeToExit = false;
+                                keepReading = false;
                                 break;
                             }
                         }
@@ -142,7 +142,7 @@ namespace TransportManager
                     catch (Exception err)
                     {
                         log.Write(MessageHeader.ERROR, err.Message, funcName);
-                        timeToExit = false;
+                        keepReading = false;
                         break;
                     }
                 }
@@ -162,7 +162,7 @@ namespace TransportManager
         public override string GetIPAddress(string inputStr)
         {
             string funcName = new System.Diagnostics.StackTrace().GetFrame(0).GetMethod().Name;
-            bool timeToExit = true;
+            bool keepReading = true;
             int count = 0;
             string ipAddress = "";
 
@@ -171,7 +171,7 @@ namespace TransportManager
 
             SocketManager.SendMessage(WirelessModemAirlink.AIRLINK_GET_IP);
 
-            while (timeToExit)
+            while (keepReading)
             {
                 messageIn = SocketManager.GetMessage();
 
@@ -188,7 +188,7 @@ namespace TransportManager
                             if (str_values[i].Contains(".") && str_values[i].Length > 7)
                             {
                                 ipAddress = str_values[i];
-                                timeToExit = false;
+                                keepReading = false;
                                 break;
                             }
                         }
@@ -196,7 +196,7 @@ namespace TransportManager
                     catch (Exception err)
                     {
                         log.Write(MessageHeader.ERROR, err.Message, funcName);
-                        timeToExit = false;
+                        keepReading = false;
                         break;
                     }
                 }

@@ -150,10 +150,9 @@ namespace PeltaDex.Core.ProgramServices
         public virtual string GetString(string keyString, string defaultString)
         {
             string retValue = null;
-            string key = keyString;
-            if (data.ContainsKey(key))
+            if (data.ContainsKey(keyString))
             {
-                retValue = (string)data[key];
+                retValue = (string)data[keyString];
             }
             if (retValue==null)
             {
